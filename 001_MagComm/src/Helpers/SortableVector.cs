@@ -6,25 +6,6 @@ using System.Reflection;
 namespace Helpers
 {
     /// <summary>
-    /// Action to be completed when an item being inserted already exists in the vector
-    /// </summary>
-    public enum CollisionAction
-    {
-        Duplicate = 0,   //Allow duplicate keys in the vector
-        ReplaceOld,      //Replace old value with the new one
-        Exception,       //Raise an exception
-        DiscardNew       //Throw out the newly inserted item
-    }
-
-    /// <summary>
-    /// Defines method to extract the sorting value for an item
-    /// </summary>
-    /// <typeparam name="T">Type of the item in the list</typeparam>
-    /// <typeparam name="Y">Type of the key it is sorting by</typeparam>
-    public interface IExtract<T, Y>
-    { Y Extract(T val); }
-
-    /// <summary>
     /// Implements a standard property extractor based on the property name
     /// </summary>
     /// <typeparam name="T">Type of the sortable list</typeparam>
@@ -109,8 +90,6 @@ namespace Helpers
         {
             var key = m_extr.Extract(val);
             var i = BinarySearch(key);
-            // With Duplicate, a found index i is non-negative, so ~i is negative and the base
-            // Insert throws. Duplicate mode in practice only works for keys not yet present.
             if (i >= 0 && m_ca != CollisionAction.Duplicate)
             {
                 switch (m_ca)
@@ -129,7 +108,7 @@ namespace Helpers
             }
             else
             {
-                base.Insert(~i, val);
+                base.Insert(i >= 0 ? i : ~i, val);
             }
         }
 

@@ -63,6 +63,14 @@ namespace MagComm
         { m_writerThread.WriteStringAsync(cmd); }
 
         /// <summary>
+        /// Sends one of the public commands to the device
+        /// </summary>
+        /// <param name="cmd">Command to send</param>
+        /// <returns>Task to await the write</returns>
+        public Task IssueCommandAsync(Command cmd)
+        { return m_writerThread.IssueCommandAsync(cmd); }
+
+        /// <summary>
         /// Gets the state of the MCU. This information is extremely useful and you are encouraged
         /// to check the state of the MCU before proceeding
         /// </summary>
@@ -86,7 +94,7 @@ namespace MagComm
         public Task<bool> GetLineFilterStatus()
         {
             var task = m_props.GetPropAsync(LINE_FILTER_PROP, PropertyTimeout, new ConvBool());
-            m_writerThread.IssueCmdAsync((byte)Command.LineFilterQuery);
+            m_writerThread.IssueCmdAsync((byte)PrivateCommands.GetLineFilterStatus);
             return task;
         }
 
@@ -108,7 +116,7 @@ namespace MagComm
         public Task<bool> GetRFLockStatus()
         {
             var task = m_props.GetPropAsync(RF_LOCK_PROP, PropertyTimeout, new ConvBool());
-            m_writerThread.IssueCmdAsync((byte)Command.RFLockQuery);
+            m_writerThread.IssueCmdAsync((byte)PrivateCommands.GetRFLockStatus);
             return task;
         }
 
@@ -128,7 +136,7 @@ namespace MagComm
         public Task<string> GetDecimationTimeAsync()
         {
             var task = m_props.GetPropAsync<string>(DECIMATION_TIME_PROP, PropertyTimeout);
-            m_writerThread.IssueCmdAsync((byte)Command.DecTimeQuery);
+            m_writerThread.IssueCmdAsync((byte)PrivateCommands.GetDataRate);
             return task;
         }
 
@@ -140,7 +148,7 @@ namespace MagComm
         {
             var task = m_props.GetPropAsync<string>(DECIMATION_TIME_PROP, PropertyTimeout);
             // Advances the device to its next data rate; the reply carries the new rate.
-            m_writerThread.IssueCmdAsync((byte)Command.DecTime);
+            m_writerThread.IssueCmdAsync((byte)PrivateCommands.CycleDecimationTime);
             return task;
         }
 
@@ -151,7 +159,7 @@ namespace MagComm
         public Task<string> GetSerialNumberAsync()
         {
             var task = m_props.GetPropAsync<string>(SERIAL_NUM_PROP, PropertyTimeout);
-            m_writerThread.IssueCmdAsync((byte)Command.SerialNumQuery);
+            m_writerThread.IssueCmdAsync((byte)PrivateCommands.GetSerialNumber);
             return task;
         }
 
@@ -162,7 +170,7 @@ namespace MagComm
         public Task<string> GetFirmwareVersionAsync()
         {
             var task = m_props.GetPropAsync<string>(FIRMWARE_PROP, PropertyTimeout);
-            m_writerThread.IssueCmdAsync((byte)Command.FirmwareQuery);
+            m_writerThread.IssueCmdAsync((byte)PrivateCommands.GetFirmware);
             return task;
         }
 
@@ -228,8 +236,7 @@ namespace MagComm
 
         private void AddNewProcThread(int count = 1)
         {
-            // The loop bound is 1, so exactly one thread is added whatever count is passed.
-            for (int i = 0; i < 1; i++)
+            for (int i = 0; i < count; i++)
             {
                 var pt = new MsgProcThread(m_monitorThread, this);
                 m_procThreads.Add(pt);

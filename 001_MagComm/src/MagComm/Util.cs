@@ -3,11 +3,6 @@ using System.Threading.Tasks;
 
 namespace MagComm
 {
-    public interface IDataFilter
-    {
-        bool FilterData(double data);
-    }
-
     public class Reading
     {
         public Reading(double data, bool valid, int? counter, byte? strength)
