@@ -31,7 +31,8 @@ namespace Helpers
         {
             //Start the thread and wait for its context to be created
             var mre = new ManualResetEventSlim();
-            var thread = new Thread(Worker);
+            // A background thread, so a loop that was not told to exit never keeps the process alive.
+            var thread = new Thread(Worker) { IsBackground = true };
             thread.Start(mre);
             mre.Wait();
         }

@@ -142,10 +142,12 @@ namespace MagComm
             catch { }
 
             byte? strength = null;
-            // A strength above 255 throws out of this method, unhandled, and stops this worker
-            // thread.
-            if (t.Groups["str"].Success)
-            { strength = byte.Parse(t.Groups["str"].Value); }
+            try
+            {
+                if (t.Groups["str"].Success)
+                { strength = byte.Parse(t.Groups["str"].Value); }
+            }
+            catch { }
 
             try
             {

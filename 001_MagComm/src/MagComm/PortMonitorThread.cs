@@ -108,15 +108,17 @@ namespace MagComm
             // Starting from now means no overflow event can fire within the first second of
             // reading.
             DateTime overflowEvented = DateTime.Now;
+            // Dispose may null m_port while the open is still awaited.
+            var port = m_port;
 
             // Polls for up to 5 seconds (50 x 100 ms) while Initialize opens the port on another
             // thread.
-            for (int i = 0; !m_port.IsOpen && i < 50; i++)      //wait for serial port to initialize, up to 5 seconds, should fail if the port cannot be opened/initialized
+            for (int i = 0; !port.IsOpen && i < 50; i++)      //wait for serial port to initialize, up to 5 seconds, should fail if the port cannot be opened/initialized
                 Thread.Sleep(100);
 
             // A port that never opened ends the thread quietly; PortInitFailure reports the cause
             // from the Open call.
-            if (!m_port.IsOpen)
+            if (!port.IsOpen)
                 return;
             OnPortInitialized();
 
@@ -155,8 +157,9 @@ namespace MagComm
                     // Dispose nulls m_port, so dereferencing it here ends the loop.
                     break;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    OnFailure(ex);
                 }
             }
         }

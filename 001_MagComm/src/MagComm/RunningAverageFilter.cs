@@ -97,12 +97,10 @@ namespace MagComm
             bool repeat = true;
             while (repeat)
             {
-                // If every value gets removed, Average throws on the empty list. This can only
-                // happen when the bounds invert.
                 m_ave = m_temp.Average();
-                // The margin is relative to the average. A negative average gives a negative diff,
-                // so m_lb exceeds m_ub and every value is rejected.
-                var diff = m_ave * Margin;
+                // The margin is relative to the size of the average, so it holds for negative
+                // fields too.
+                var diff = Math.Abs(m_ave * Margin);
                 var c = m_temp.Count;
                 repeat = false;
                 m_ub = m_ave + diff;
