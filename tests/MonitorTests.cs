@@ -29,7 +29,7 @@ namespace Tests
             return monitor;
         }
 
-        private static async Task<List<Reading>> Drain(Monitor monitor, int count)
+        private static async Task<List<Reading>> Drain(Monitor monitor, Func<List<Reading>, bool> enough)
         {
             var all = new List<Reading>();
             var some = new List<Reading>();
@@ -37,7 +37,7 @@ namespace Tests
             {
                 monitor.GetReadings(some);
                 all.AddRange(some);
-                return all.Count >= count;
+                return enough(all);
             });
             return all;
         }
@@ -67,7 +67,7 @@ namespace Tests
                 var raw = new ConcurrentQueue<string>();
                 monitor.RawDataReceived += raw.Enqueue;
                 await Ui.Until(() => raw.Any(line => line.StartsWith("!" + Math.Round(50000 / NANO_TESLA_MULT) + "@")));
-                var readings = await Drain(monitor, 3);
+                var readings = await Drain(monitor, r => r.Count >= 3);
                 var expected = Math.Round(50000 / NANO_TESLA_MULT) * NANO_TESLA_MULT;
                 Assert.All(readings, r => Assert.Equal(expected, r.Data, 6));
                 Assert.All(readings, r => Assert.True(r.Valid && r.Strength.HasValue));
@@ -99,7 +99,7 @@ namespace Tests
                 monitor.GetReadings(readings);
                 Assert.Empty(readings);
                 monitor.ReceiveData = true;
-                await Drain(monitor, 1);
+                await Drain(monitor, r => r.Count >= 1);
             }
         }
 
@@ -110,8 +110,10 @@ namespace Tests
             using (var monitor = await Connect(dev))
             {
                 monitor.Filter = new RunningAverageFilter(3, 0.01);
-                var readings = await Drain(monitor, 6);
-                Assert.True(readings.Skip(3).All(r => r.Valid && r.Data < 0));
+                // The first three that pass the filter fill its window; the ones after them are valid.
+                var readings = await Drain(monitor, r => r.Count(x => !x.Valid) == 3 && r.Skip(r.FindLastIndex(x => !x.Valid) + 1).Count() >= 3);
+                Assert.Equal(3, readings.Count(r => !r.Valid));
+                Assert.All(readings, r => Assert.True(r.Data < 0));
             }
         }
 
