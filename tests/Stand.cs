@@ -73,6 +73,8 @@ namespace Tests
 
         public static Task Run(Func<Task> func) => Run(async () => { await func(); return 0; });
 
+        public static Task Run(Action action) => Run(() => { action(); return 0; });
+
         // Waits up to ten seconds for a condition that the device or a form fulfils.
         public static async Task Until(Func<bool> condition)
         {

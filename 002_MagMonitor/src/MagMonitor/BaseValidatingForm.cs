@@ -44,8 +44,9 @@ namespace MagMonitor
         static void DoAsNeeded<T>(Control.ControlCollection controls, Action<T> perform) where T: class
         {
             // Controls matching T are handled, and panels, group boxes and container controls are
-            // searched too, so nested fields are included.
-            foreach (var cntrl in controls)
+            // searched too, so nested fields are included. A copy is walked, since under Mono
+            // SetError adds an error window to the control's parent while the loop runs.
+            foreach (var cntrl in new System.Collections.ArrayList(controls))
             {
                 var cast = (cntrl as T);
                 var panel = (cntrl as Panel);
