@@ -137,8 +137,9 @@ namespace PointOfSales
                     }
                 }
                 // Text that matches no item clears the selection so SelectedItem does not keep a
-                // stale entry.
-                if (cbo.SelectedIndex != -1)
+                // stale entry. Under Mono a bound list first moves to its first item, so it is
+                // cleared again.
+                while (cbo.SelectedIndex != -1)
                     cbo.SelectedIndex = -1;
             }
         }
