@@ -118,6 +118,18 @@ namespace Tests
         }
 
         [Fact]
+        public async Task AStrengthAboveAByteIsLeftOutAndTheReadingKept()
+        {
+            var monitor = await Ui.Run(() => new Monitor("/dev/no-such-port"));
+            var reader = new PortMonitorThread("/dev/no-such-port");
+            new MsgProcThread(reader, monitor);
+            reader.m_collection.Add("!6010@300^4");
+            var reading = (await Drain(monitor, r => r.Count >= 1)).Single();
+            Assert.Equal((4, (byte?)null), (reading.Counter, reading.Strength));
+            monitor.Dispose();
+        }
+
+        [Fact]
         public async Task DeviceValuesStateSwitchesAndCommands()
         {
             using (var dev = new Device("--sn 4711 --fw 2.5"))
