@@ -30,6 +30,7 @@ namespace Tests
         {
             m_proc.Kill();
             m_proc.WaitForExit();
+            File.Delete(Port);
         }
     }
 
