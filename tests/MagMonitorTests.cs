@@ -14,6 +14,7 @@ namespace Tests
     public class MagMonitorTests
     {
         private static readonly FieldInfo s_error = typeof(BaseValidatingForm).GetField("error", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly FieldInfo s_monitor = typeof(frmMain).GetField("m_monitor", BindingFlags.NonPublic | BindingFlags.Instance);
 
         private static string NewFolder()
         {
@@ -78,7 +79,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task RawDataWindowShowsTheDeviceLinesAndClosingTheMainWindowStopsRecording()
+        public async Task RawDataWindowKeepsTakingLinesWhileRecordingAndClosingTheMainWindowStopsRecording()
         {
             var dir = NewFolder();
             using (var dev = new Device())
@@ -87,8 +88,19 @@ namespace Tests
                 await Click(form, "btnRawData");
                 var raw = Application.OpenForms.OfType<frmBaseDispMsg>().Single(f => f.Text == "Raw Data");
                 await Click(form, "btnStart");
-                await Ui.Until(() => raw.Controls["txtDiag"].Text.StartsWith("!"));
-                await Ui.Until(() => Status(form) == "Recording" || Status(form).Contains("readings"));
+                await Ui.Until(() => Status(form).Contains("readings"));
+                // The stand-in's fastest rate (100 -> 50 -> 20 ms) scrolls Raw Data most.
+                var monitor = (Monitor)s_monitor.GetValue(form);
+                await monitor.CycleDecimationTimeAsync().Within();
+                Assert.Equal("20", await monitor.CycleDecimationTimeAsync().Within());
+
+                int Lines() => raw.Controls["txtDiag"].Text.Split('\n').Length;
+                int Count() => int.Parse(Status(form).Split(' ')[0]);
+                var lines = Lines();
+                await Ui.Until(() => Lines() > lines + 300);
+                var count = Count();
+                await Ui.Until(() => Count() > count);
+                Assert.StartsWith("!", raw.Controls["txtDiag"].Text);
 
                 await Ui.Run(() => form.Close());
                 await Ui.Until(() => form.IsDisposed);

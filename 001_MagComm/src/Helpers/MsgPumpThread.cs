@@ -29,6 +29,15 @@ namespace Helpers
         /// </summary>
         public MsgPumpThread()
         {
+            // Under Mono every WindowsFormsSynchronizationContext posts to the thread that made the
+            // first one, and a second message loop takes the X events that a scrolling control of
+            // the first waits for, freezing it: a thread that has a loop already does the work.
+            if (Type.GetType("Mono.Runtime") != null && SynchronizationContext.Current is WindowsFormsSynchronizationContext sync)
+            {
+                m_sync = sync;
+                return;
+            }
+
             //Start the thread and wait for its context to be created
             var mre = new ManualResetEventSlim();
             // A background thread, so a loop that was not told to exit never keeps the process alive.
@@ -85,7 +94,7 @@ namespace Helpers
         /// </summary>
         public void ExitMsgLoop()
         {
-            m_ctx.ExitThread();
+            m_ctx?.ExitThread();
         }
 
         private void Worker(object e)
