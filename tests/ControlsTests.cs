@@ -142,6 +142,21 @@ namespace Tests
             Assert.True(cbo.DropDownWidth > 40);
         });
 
+        // .ci/run adds the CUPS queues MagPlotter and MagPrinter, the second one the default.
+        [Fact]
+        public Task ComboBoxMgrListsThePrintersAndSelectsTheDefault() => Ui.Run(() =>
+        {
+            var cbo = new ComboBox { BindingContext = new BindingContext() };
+            ComboBoxMgr.SetupPrinters(cbo);
+            var printers = cbo.Items.Cast<string>().ToList();
+            Assert.Contains("MagPlotter", printers);
+            Assert.Contains("MagPrinter", printers);
+            Assert.Equal("MagPrinter", cbo.SelectedItem);
+
+            ComboBoxMgr.SetupPrinters(cbo, false);
+            Assert.Equal(-1, cbo.SelectedIndex);
+        });
+
         [Fact]
         public Task AutoGrowLabelGrowsWithItsWrappedText() => Ui.Run(() =>
         {
