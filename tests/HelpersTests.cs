@@ -53,6 +53,11 @@ namespace Tests
             Assert.EndsWith(" - started", lines[0]);
             Assert.EndsWith(" - (IOException) disk full", lines[1]);
             Assert.True(DateTime.TryParse(lines[0].Substring(0, lines[0].IndexOf(" - ")), out _));
+
+            // A log file that cannot be opened still lets the thread shut down.
+            await Assert.ThrowsAsync<DirectoryNotFoundException>(() => Ui.Run(() => LoggingThread.Initialize("/no/such/dir/log.txt")));
+            LoggingThread.LogLine("lost");
+            LoggingThread.Dispose();
         }
 
         [Fact]
@@ -63,6 +68,11 @@ namespace Tests
             Assert.True(filter.FilterData(101));
             Assert.False(filter.FilterData(150));
             Assert.True(filter.FilterData(99));
+
+            // A window whose values all lie outside the margin of their average passes nothing.
+            filter = new RunningAverageFilter(2, 0.1);
+            Assert.All(new[] { 0.0, 100, 300 }, v => Assert.False(filter.FilterData(v)));
+            Assert.True(filter.FilterData(300));
         }
     }
 }

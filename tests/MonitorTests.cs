@@ -17,11 +17,12 @@ namespace Tests
     {
         private const double NANO_TESLA_MULT = 0.00016640756600940464;
 
-        // A Monitor made on the UI thread, as a form makes it; returns once PortInitialized is raised.
-        private static async Task<Monitor> Connect(Device dev)
+        // A Monitor made on the UI thread, as a form makes it, or on a thread with no synchronization
+        // context, as a console program makes it; returns once PortInitialized is raised.
+        private static async Task<Monitor> Connect(Device dev, bool onUi = true)
         {
             var initialized = new TaskCompletionSource<bool>();
-            var monitor = await Ui.Run(() => new Monitor(dev.Port));
+            var monitor = await (onUi ? Ui.Run(() => new Monitor(dev.Port)) : Task.Run(() => new Monitor(dev.Port)));
             monitor.PortInitialized += () => initialized.TrySetResult(true);
             monitor.PortInitFailure += msg => initialized.TrySetException(new Exception(msg));
             await monitor.Initialize();
@@ -46,7 +47,10 @@ namespace Tests
         public async Task ConnectRaisesPortInitializedAndAMissingPortFailsWithTheSystemMessage()
         {
             using (var dev = new Device())
+            {
                 (await Connect(dev)).Dispose();
+                (await Connect(dev, onUi: false)).Dispose();
+            }
 
             var failure = new TaskCompletionSource<string>();
             var monitor = await Ui.Run(() => new Monitor("/dev/no-such-port"));
@@ -176,6 +180,25 @@ namespace Tests
                 monitor.PropertyTimeout = 200;
                 var ex = await Assert.ThrowsAsync<MsgBoxException>(() => Helper.GetAsyncValue(monitor.GetFirmwareVersionAsync, "firmware", 2));
                 Assert.Contains("firmware", ex.Message);
+            }
+        }
+
+        [Fact]
+        public async Task AQueueThatOverflowsRaisesEveryDataOverflowHandler()
+        {
+            using (var dev = new Device())
+            {
+                var reader = await Ui.Run(() => new PortMonitorThread(dev.Port));
+                var first = new TaskCompletionSource<bool>();
+                var second = new TaskCompletionSource<bool>();
+                reader.DataOverflow += () => first.TrySetResult(true);
+                reader.DataOverflow += () => second.TrySetResult(true);
+                // Nothing takes the lines, so the queue stays above its limit.
+                for (int i = 0; i < 1000; i++)
+                    reader.m_collection.Add("!1");
+                await reader.Initialize();
+                Assert.True(await first.Task.Within() && await second.Task.Within());
+                reader.Dispose();
             }
         }
 

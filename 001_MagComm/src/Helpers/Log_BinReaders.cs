@@ -72,8 +72,7 @@ namespace Helpers
         /// </summary>
         public static void WriteEntry(ILogEntry entry)
         {
-            if (m_thread != null)
-            { m_thread.PostAction(new AppendEntry(entry)); }
+            m_thread?.PostAction(new AppendEntry(entry));
         }
 
         public static void Dispose()
@@ -139,8 +138,8 @@ namespace Helpers
         {
             public bool Perform()
             {
-                m_tw.Close();
-                m_tw.Dispose();
+                m_tw?.Close();
+                m_tw?.Dispose();
                 m_tw = null;
                 return true;
             }

@@ -54,7 +54,7 @@ namespace MagComm
                     }
                 }
 
-                prop.CompSrc.SetException(
+                prop.CompSrc.TrySetException(
                     new TimeoutException(string.Format("{0} property timed out", prop.Name)));
             });
 
@@ -140,7 +140,7 @@ namespace MagComm
                 // Without a converter, the string is converted with Convert.ChangeType using the
                 // current culture.
                 var rv = Converter == null ? (T)System.Convert.ChangeType(val, typeof(T)) : Converter.Convert(val);
-                CompSrc.SetResult(rv);
+                CompSrc.TrySetResult(rv);
             }
         }
     }

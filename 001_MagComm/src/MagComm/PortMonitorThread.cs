@@ -56,9 +56,9 @@ namespace MagComm
 
         public PortMonitorThread(string portName)
         {
-            // Captured here so the Post-based events run on the creating thread; a null Current,
-            // as on a plain worker thread, makes those Posts throw.
-            m_sync = SynchronizationContext.Current;
+            // Captured here so the Post-based events run on the creating thread; without one, as
+            // on a plain worker thread, they run on the thread pool.
+            m_sync = SynchronizationContext.Current ?? new SynchronizationContext();
             m_port = CreatePort(m_portName = portName);
 
             m_port.ErrorReceived += Port_ErrorReceived;
@@ -98,9 +98,9 @@ namespace MagComm
         protected virtual void OnDataOverflow()
         {
             // BeginInvoke runs the handlers on a pool thread so the reader never waits on them;
-            // delegate BeginInvoke works on .NET Framework only, and a multicast delegate with
-            // several handlers throws here.
-            DataOverflow?.BeginInvoke(EndDataOverflowEvent, null);
+            // delegate BeginInvoke works on .NET Framework only, and takes one handler at a time.
+            foreach (Action handler in DataOverflow?.GetInvocationList() ?? new Delegate[0])
+                handler.BeginInvoke(EndDataOverflowEvent, null);
         }
 
         private void Worker()
@@ -149,7 +149,7 @@ namespace MagComm
                 {
                     // ReadLine throws InvalidOperationException once ExitThread closes the port,
                     // which ends the loop.
-                    if (!m_port.IsOpen)
+                    if (m_port?.IsOpen != true)
                         break;
                 }
                 catch (NullReferenceException)

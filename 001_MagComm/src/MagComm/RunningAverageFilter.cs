@@ -86,8 +86,8 @@ namespace MagComm
         /// Calculates the average using a stepwise outlier removal approach.
         /// 1) Calculate average of remaining values
         /// 2) Recalculate boundaries on remaining data and remove values outside the margin
-        /// 3) If any values were removed during Step 2 then go back to step 1, otherwise
-        ///    break out and return
+        /// 3) If any values were removed during Step 2 and some remain then go back to step 1,
+        ///    otherwise break out and return
         /// </summary>
         private void CalcAverage()
         {
@@ -95,7 +95,7 @@ namespace MagComm
             m_temp.AddRange(m_data);
 
             bool repeat = true;
-            while (repeat)
+            while (repeat && m_temp.Count > 0)
             {
                 m_ave = m_temp.Average();
                 // The margin is relative to the size of the average, so it holds for negative
