@@ -147,7 +147,19 @@ namespace Tests
                 save.SaveInvalid = true;
                 save.SaveReading(new Reading(3.5, false, null, null));
                 await save.Close();
+
+                // Many readings at once, as one timer tick hands them on, are all written in order
+                // before the file is closed.
+                var many = await Ui.Run(() => SaveTextData.CreateSaveFile(path + "2", monitor));
+                await Ui.Run(() =>
+                {
+                    for (int i = 0; i < 5000; i++)
+                        many.SaveReading(new Reading(i, true, i, 0));
+                    return many.Close();
+                });
                 monitor.Dispose();
+                var data = File.ReadAllLines(path + "2").SkipWhile(l => l != "*End Header*").Skip(1);
+                Assert.Equal(Enumerable.Range(0, 5000).Select(i => $"{i},True,{i},0").Concat(new[] { "Closing" }), data);
             }
             var lines = File.ReadAllLines(path);
             Assert.Equal(new[] { "1.5,True,1,2", "3.5,False,,", "Closing" }, lines.Skip(lines.Length - 3));

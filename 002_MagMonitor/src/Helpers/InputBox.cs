@@ -119,8 +119,11 @@ namespace Helpers
                 result = dialog.ShowDialog(parent);
             
             // Cancel is reported as null, so callers can tell it apart from an empty answer when
-            // empty strings are allowed.
-            return (result == DialogResult.Cancel) ? null : dialog.txtResponse.Text;
+            // empty strings are allowed. A dialog shown modally is only hidden on close, so it is
+            // disposed here.
+            var response = (result == DialogResult.Cancel) ? null : dialog.txtResponse.Text;
+            dialog.Dispose();
+            return response;
         }
 
         // GetInteger() provides a simple wrapper that converts strings to integers.

@@ -60,6 +60,9 @@ namespace MagMonitor
             StreamWriter sw = Interlocked.Exchange(ref m_sw, null);
             if (sw != null)
             {
+                // wait for the readings still being written
+                if (m_prevWrite != null)
+                    await Task.WhenAny(m_prevWrite);
                 await sw.WriteLineAsync("Closing");
 
                 sw.Close();
@@ -76,13 +79,14 @@ namespace MagMonitor
             // the caller.
             try
             {
-                // wait for any previous write operation to finish
-                if (m_prevWrite != null)
-                    await m_prevWrite;
-
-                // write the reading to the file in the background
+                // write the reading to the file in the background, once the previous write
+                // operation has finished, whether it failed or not
                 if (reading.Valid || SaveInvalid)
-                    m_prevWrite = m_sw.WriteLineAsync($"{reading.Data},{reading.Valid},{reading.Counter},{reading.Strength}");
+                {
+                    var sw = m_sw;
+                    m_prevWrite = (m_prevWrite ?? Task.CompletedTask).ContinueWith(t => sw.WriteLineAsync($"{reading.Data},{reading.Valid},{reading.Counter},{reading.Strength}")).Unwrap();
+                    await m_prevWrite;
+                }
             }
             catch { }  // just eat any exceptions
         }
