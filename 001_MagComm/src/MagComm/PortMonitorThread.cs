@@ -108,7 +108,7 @@ namespace MagComm
             // Starting from now means no overflow event can fire within the first second of
             // reading.
             DateTime overflowEvented = DateTime.Now;
-            // Dispose may null m_port while the open is still awaited.
+            // Dispose may null m_port while the open is still awaited or a read has just failed.
             var port = m_port;
 
             // Polls for up to 5 seconds (50 x 100 ms) while Initialize opens the port on another
@@ -149,7 +149,7 @@ namespace MagComm
                 {
                     // ReadLine throws InvalidOperationException once ExitThread closes the port,
                     // which ends the loop.
-                    if (m_port?.IsOpen != true)
+                    if (!port.IsOpen)
                         break;
                 }
                 catch (NullReferenceException)

@@ -15,7 +15,7 @@ namespace MagMonitor
     internal class SaveTextData : ISaveData
     {
         private StreamWriter m_sw;
-        private Task m_prevWrite; // used to write the log in the background
+        private Task m_prevWrite = Task.CompletedTask; // used to write the log in the background
 
         private const int BUFFER_SIZE = 16384;
 
@@ -61,8 +61,7 @@ namespace MagMonitor
             if (sw != null)
             {
                 // wait for the readings still being written
-                if (m_prevWrite != null)
-                    await Task.WhenAny(m_prevWrite);
+                await Task.WhenAny(m_prevWrite);
                 await sw.WriteLineAsync("Closing");
 
                 sw.Close();
@@ -84,7 +83,7 @@ namespace MagMonitor
                 if (reading.Valid || SaveInvalid)
                 {
                     var sw = m_sw;
-                    m_prevWrite = (m_prevWrite ?? Task.CompletedTask).ContinueWith(t => sw.WriteLineAsync($"{reading.Data},{reading.Valid},{reading.Counter},{reading.Strength}")).Unwrap();
+                    m_prevWrite = m_prevWrite.ContinueWith(t => sw.WriteLineAsync($"{reading.Data},{reading.Valid},{reading.Counter},{reading.Strength}")).Unwrap();
                     await m_prevWrite;
                 }
             }
