@@ -100,7 +100,8 @@ namespace Tests
                 await Ui.Until(() => Lines() > lines + 300);
                 var count = Count();
                 await Ui.Until(() => Count() > count);
-                Assert.StartsWith("!", raw.Controls["txtDiag"].Text);
+                // The device's replies (such as "#SN…") come between its data lines.
+                Assert.True(raw.Controls["txtDiag"].Text.Split('\n').Count(l => l.StartsWith("!")) > 300);
 
                 await Ui.Run(() => form.Close());
                 await Ui.Until(() => form.IsDisposed);

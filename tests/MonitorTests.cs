@@ -17,12 +17,11 @@ namespace Tests
     {
         private const double NANO_TESLA_MULT = 0.00016640756600940464;
 
-        // A Monitor made on the UI thread, as a form makes it, or on a thread with no synchronization
-        // context, as a console program makes it; returns once PortInitialized is raised.
-        private static async Task<Monitor> Connect(Device dev, bool onUi = true)
+        // A Monitor made on the UI thread, as a form makes it; returns once PortInitialized is raised.
+        private static async Task<Monitor> Connect(Device dev)
         {
             var initialized = new TaskCompletionSource<bool>();
-            var monitor = await (onUi ? Ui.Run(() => new Monitor(dev.Port)) : Task.Run(() => new Monitor(dev.Port)));
+            var monitor = await Ui.Run(() => new Monitor(dev.Port));
             monitor.PortInitialized += () => initialized.TrySetResult(true);
             monitor.PortInitFailure += msg => initialized.TrySetException(new Exception(msg));
             await monitor.Initialize();
@@ -49,7 +48,16 @@ namespace Tests
             using (var dev = new Device())
             {
                 (await Connect(dev)).Dispose();
-                (await Connect(dev, onUi: false)).Dispose();
+
+                // Made on a thread with no synchronization context, as in a console program, the
+                // reader raises its events on the thread pool. (A whole Monitor there would start a
+                // second message loop, which under Mono stalls the tests' UI thread.)
+                var initialized = new TaskCompletionSource<bool>();
+                var reader = await Task.Run(() => new PortMonitorThread(dev.Port));
+                reader.PortInitialized += () => initialized.TrySetResult(true);
+                await reader.Initialize();
+                Assert.True(await initialized.Task.Within());
+                reader.Dispose();
             }
 
             var failure = new TaskCompletionSource<string>();
