@@ -159,7 +159,10 @@ namespace Tests
                     return many.Close();
                 });
                 monitor.Dispose();
-                var data = File.ReadAllLines(path + "2").SkipWhile(l => l != "*End Header*").Skip(1);
+                // Read in one piece: under Mono a buffered read of a file this size now and then
+                // loses the byte at 4096 (a second read of the same file is right).
+                var text = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(path + "2"));
+                var data = text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).SkipWhile(l => l != "*End Header*").Skip(1);
                 Assert.Equal(Enumerable.Range(0, 5000).Select(i => $"{i},True,{i},0").Concat(new[] { "Closing" }), data);
             }
             var lines = File.ReadAllLines(path);
