@@ -79,13 +79,13 @@ namespace Helpers
         {
             // The exchange lets only one caller perform the shutdown, even if Dispose races with
             // itself.
-            var tm = System.Threading.Interlocked.Exchange(ref m_thread, null);
-            if (tm != null)
+            var thread = System.Threading.Interlocked.Exchange(ref m_thread, null);
+            if (thread != null)
             {
                 // Sent synchronously, so the writer is flushed and closed before the message loop
                 // is told to exit.
-                tm.SendAction(new Shutdown());
-                tm.ExitMsgLoop();
+                thread.SendAction(new Shutdown());
+                thread.ExitMsgLoop();
             }
         }
 

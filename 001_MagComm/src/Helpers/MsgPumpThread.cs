@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace Helpers
 {
     /// <summary>
-    /// A thread that contains a Windows message loop (WindowsSyncrhronizationContext) to allow
+    /// A thread that contains a Windows message loop (WindowsFormsSynchronizationContext) to allow
     /// for safe control of properties while still allowing for asynchronous control of the thread
     /// </summary>
     public class MsgPumpThread
@@ -188,7 +188,7 @@ namespace Helpers
                 if (m_allowExit) { base.ExitThreadCore(); }
             }
 
-            public void ExitThread()
+            public new void ExitThread()
             {
                 m_allowExit = true;
                 base.ExitThread();

@@ -16,8 +16,7 @@ namespace Helpers
 
         public StdExtractor(string propName)
         {
-            var t = typeof(T);
-            m_prop = t.GetProperty(propName);
+            m_prop = typeof(T).GetProperty(propName);
 
             // Fails at construction rather than on the first extract when the property does not
             // exist on T.

@@ -80,9 +80,8 @@ namespace MagComm
             // The request is registered before the command is sent, so a fast reply can never
             // arrive before anyone is waiting for it.
             var task = m_props.GetPropAsync(STATE_PROP, PropertyTimeout, new ConvState());
-            // Command byte 0 queries the state. The reply arrives as a '*' message routed through
-            // OnStateChanged.
-            m_writerThread.IssueCmdAsync(0);
+            // The reply arrives as a '*' message routed through OnStateChanged.
+            m_writerThread.IssueCmdAsync((byte)PrivateCommands.GetState);
             return task;
         }
 

@@ -125,8 +125,8 @@ namespace MagComm
 
         private void ProcessData(string data)
         {
-            var t = m_rexData.Match(data);
-            if (!t.Success)
+            var match = m_rexData.Match(data);
+            if (!match.Success)
             {
                 m_monitor.OnUnexpectedMsg(data);
                 return;
@@ -136,23 +136,23 @@ namespace MagComm
 
             try
             {
-                if (t.Groups["cnt"].Success)
-                { cnt = int.Parse(t.Groups["cnt"].Value); }
+                if (match.Groups["cnt"].Success)
+                { cnt = int.Parse(match.Groups["cnt"].Value); }
             }
             catch { }
 
             byte? strength = null;
             try
             {
-                if (t.Groups["str"].Success)
-                { strength = byte.Parse(t.Groups["str"].Value); }
+                if (match.Groups["str"].Success)
+                { strength = byte.Parse(match.Groups["str"].Value); }
             }
             catch { }
 
             try
             {
                 // A value outside int range is caught below and the reading is dropped silently.
-                double dat = int.Parse(t.Groups["dat"].Value) * NANO_TESLA_MULT;
+                double dat = int.Parse(match.Groups["dat"].Value) * NANO_TESLA_MULT;
 
                 var valid = m_monitor.Filter?.FilterData(dat) ?? true;
                 m_monitor.m_readings.Enqueue(new Reading(dat, valid, cnt, strength));

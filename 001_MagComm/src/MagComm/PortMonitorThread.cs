@@ -168,10 +168,10 @@ namespace MagComm
         {
             // Recovers the delegate that was begun so EndInvoke can be called and any handler
             // exception observed and swallowed.
-            Action foo = (iar as AsyncResult).AsyncDelegate as Action;
+            var handler = (Action)((AsyncResult)iar).AsyncDelegate;
             try
             {
-                foo.EndInvoke(iar);
+                handler.EndInvoke(iar);
             }
             catch
             {
@@ -248,8 +248,8 @@ namespace MagComm
         {
             ExitThread();
             // Exchange makes a second Dispose see null and skip disposing the port again.
-            var x = Interlocked.Exchange(ref m_port, null);
-            x?.Dispose();
+            var port = Interlocked.Exchange(ref m_port, null);
+            port?.Dispose();
         }
     }
 }

@@ -65,31 +65,31 @@ namespace MagComm
             //have to use brute-force method to convert the 'Command' values into the values of the characters the device uses to identify commands
             switch (cmd)
             {
-                case (byte)Command.AutoStart:           val = (char)62; break;	//'>'
-                case (byte)Command.CellHeaterOff:       val = (char)43; break;	//'+'
-                case (byte)Command.CellHeaterOn:        val = (char)44; break;	//','
-                case (byte)Command.ISROff:              val = (char)98; break;	//'b'
-                case (byte)Command.ISROn:               val = (char)97; break;	//'a'
-                case (byte)Command.Laser1LockOff:       val = (char)48; break;	//'0'
-                case (byte)Command.Laser1LockOn:        val = (char)47; break;	//'/'
-                case (byte)Command.Laser2LockOff:       val = (char)50; break;	//'2'
-                case (byte)Command.Laser2LockOn:        val = (char)49; break;	//'1'
-                case (byte)Command.LaserOff:            val = (char)35; break;	//'#'
-                case (byte)Command.LaserOn:             val = (char)34; break;	//'"'
-                case (byte)Command.LineFilterOff:       val = (char)122; break;	//'z'
-                case (byte)Command.LineFilterOn:        val = (char)121; break;	//'y'
-                case (byte)Command.ResetMag:            val = (char)95; break;	//'_'
-                case (byte)Command.RFLockOff:           val = (char)67; break;	//'C'
-                case (byte)Command.RFLockOn:            val = (char)66; break;	//'B'
-                case (byte)Command.ZeroCycleCounter:    val = (char)94; break;	//'^'
+                case (byte)Command.AutoStart:           val = '>'; break;
+                case (byte)Command.CellHeaterOff:       val = '+'; break;
+                case (byte)Command.CellHeaterOn:        val = ','; break;
+                case (byte)Command.ISROff:              val = 'b'; break;
+                case (byte)Command.ISROn:               val = 'a'; break;
+                case (byte)Command.Laser1LockOff:       val = '0'; break;
+                case (byte)Command.Laser1LockOn:        val = '/'; break;
+                case (byte)Command.Laser2LockOff:       val = '2'; break;
+                case (byte)Command.Laser2LockOn:        val = '1'; break;
+                case (byte)Command.LaserOff:            val = '#'; break;
+                case (byte)Command.LaserOn:             val = '"'; break;
+                case (byte)Command.LineFilterOff:       val = 'z'; break;
+                case (byte)Command.LineFilterOn:        val = 'y'; break;
+                case (byte)Command.ResetMag:            val = '_'; break;
+                case (byte)Command.RFLockOff:           val = 'C'; break;
+                case (byte)Command.RFLockOn:            val = 'B'; break;
+                case (byte)Command.ZeroCycleCounter:    val = '^'; break;
 
-                case (byte)PrivateCommands.CycleDecimationTime: val = (char)111; break;	//'o'
-                case (byte)PrivateCommands.GetDataRate:         val = (char)112; break;	//'p'
-                case (byte)PrivateCommands.GetFirmware:         val = (char)115; break;	//'s'
-                case (byte)PrivateCommands.GetLineFilterStatus: val = (char)88; break;	//'X'
-                case (byte)PrivateCommands.GetRFLockStatus:     val = (char)65; break;	//'A'
-                case (byte)PrivateCommands.GetSerialNumber:     val = (char)113; break;	//'q'
-                case (byte)PrivateCommands.GetState:            val = (char)114; break;	//'r'
+                case (byte)PrivateCommands.CycleDecimationTime: val = 'o'; break;
+                case (byte)PrivateCommands.GetDataRate:         val = 'p'; break;
+                case (byte)PrivateCommands.GetFirmware:         val = 's'; break;
+                case (byte)PrivateCommands.GetLineFilterStatus: val = 'X'; break;
+                case (byte)PrivateCommands.GetRFLockStatus:     val = 'A'; break;
+                case (byte)PrivateCommands.GetSerialNumber:     val = 'q'; break;
+                case (byte)PrivateCommands.GetState:            val = 'r'; break;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -99,8 +99,8 @@ namespace MagComm
         public void Dispose()
         {
             // Exchange ensures the message loop is exited only once, and later writes see null.
-            var x = Interlocked.Exchange(ref m_thread, null);
-            x?.ExitMsgLoop();
+            var thread = Interlocked.Exchange(ref m_thread, null);
+            thread?.ExitMsgLoop();
         }
     }
 }

@@ -67,8 +67,7 @@ namespace MagComm
             {
                 try
                 {
-                    var av = await getter();
-                    return av;
+                    return await getter();
                 }
                 catch { }
             }
