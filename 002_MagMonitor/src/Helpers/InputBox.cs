@@ -1,4 +1,3 @@
-using Helpers;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -169,7 +168,7 @@ namespace Helpers
             // The current time is the prefilled answer and also the value returned on cancel.
             response = temp = DateTime.Now;
             string answer = ShowDialog(parent, "Enter Date/Time", prompt, response.ToString("G"), InputBoxOptions.Cancelable,
-                input => (DateTime.TryParse(input, out temp) == true) ? null : "Invalid Date/Time: " + input);
+                input => DateTime.TryParse(input, out temp) ? null : "Invalid Date/Time: " + input);
             if (answer == null) return false;
             response = temp;
             return true;

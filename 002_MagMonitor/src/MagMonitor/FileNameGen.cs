@@ -7,7 +7,7 @@ using MagComm;
 namespace MagMonitor
 {
     // This static class handles file name replacement.
-    // First call InitilizeReplacements as soon as possible to get some replacements ready.
+    // First call InitializeReplacements as soon as possible to get some replacements ready.
     // Then you can use ReplaceTags on any string, with one of the supported
     // tags enclosed in &lt; &gt;.  There is also a method to remove tags and report
     // any non-valid tags.
@@ -62,7 +62,7 @@ namespace MagMonitor
 
         // Initialize any replacements that require a connected device.
         // This must be called and wait to complete before making any calls
-        // to ReplaceTag or RemoveTag.
+        // to ReplaceTags or RemoveTags.
         public static async Task InitializeReplacements(Monitor monitor)
         {
             // The value is stored in m_sn, which ReplaceTags and SaveTextData read; until this

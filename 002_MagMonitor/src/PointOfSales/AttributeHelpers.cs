@@ -27,8 +27,8 @@ namespace PointOfSales
             {
                 // A Type is read directly; any other object is read through its runtime type, so
                 // instances and their types give the same result.
-                Type o = (obj as Type) ?? obj.GetType();
-                attrs = (T[])o.GetCustomAttributes(typeof(T), inherit);
+                Type type = (obj as Type) ?? obj.GetType();
+                attrs = (T[])type.GetCustomAttributes(typeof(T), inherit);
             }
             return attrs;
         }

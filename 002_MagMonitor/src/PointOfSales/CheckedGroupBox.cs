@@ -1,4 +1,3 @@
-using PointOfSales;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -162,11 +162,11 @@ namespace PointOfSales
 
         private int FindValueIndex(T val)
         {
-            var mapper = m_mapper.Pairs;
-            int count = mapper.Count;
+            var pairs = m_mapper.Pairs;
+            int count = pairs.Count;
             for (int i=0; i<count; i++)
             {
-                if (val.Equals(mapper[i].Key)) return i;
+                if (val.Equals(pairs[i].Key)) return i;
             }
             return -1;
         }

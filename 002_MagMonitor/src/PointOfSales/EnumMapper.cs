@@ -54,8 +54,8 @@ namespace PointOfSales
                     m_pairs = new List<KeyValuePair<T, string>>();
                     foreach (var key in this.Keys)
                     {
-                        var type = (T)Enum.ToObject(typeof(T), key);
-                        m_pairs.Add(new KeyValuePair<T, string>(type, this[key]));
+                        var value = (T)Enum.ToObject(typeof(T), key);
+                        m_pairs.Add(new KeyValuePair<T, string>(value, this[key]));
                     }
                 }
                 return m_pairs;
